@@ -49,10 +49,12 @@ namespace EventLogDetails
 
         public void ShowOverlayIcon()
         {
-            // Level names are compared case-insensitively. Information entries are told apart by
+            // The level is told by its number, since level names are localized. Level 0, which
+            // audit events use, counts as Information. Information entries are told apart by
             // their audit keyword first, so audit failures get the lock image and audit successes
             // the key image instead of the plain information icon.
-            if (String.Compare(_erLevelDisplayName, "Information", true) == 0)
+            StandardEventLevel level = (StandardEventLevel)_eventRecord.Level.GetValueOrDefault();
+            if (level == StandardEventLevel.Informational || level == StandardEventLevel.LogAlways)
             {
                 if (String.Compare(_erKeywords, "AuditFailure", true) == 0)
                 {
@@ -70,21 +72,20 @@ namespace EventLogDetails
                 return;
             }
 
-            if (String.Compare(_erLevelDisplayName, "Error", true) == 0)
+            if (level == StandardEventLevel.Error)
             {
                 taskBarItemInfoOverlay.Overlay = (ImageSource)FindResource("ExclamationImage");
                 return;
             }
 
-            if (String.Compare(_erLevelDisplayName, "Warning", true) == 0)
+            if (level == StandardEventLevel.Warning)
             {
                 taskBarItemInfoOverlay.Overlay = ConvertToImageSource(System.Drawing.SystemIcons.Warning);
                 return;
             }
 
-            // A level that matches none of these names, including an empty one, leaves the overlay
-            // unchanged.
-            if (String.Compare(_erLevelDisplayName, "Critical", true) == 0)
+            // Any other level, such as Verbose or a provider's own, leaves the overlay unchanged.
+            if (level == StandardEventLevel.Critical)
             {
                 taskBarItemInfoOverlay.Overlay = ConvertToImageSource(System.Drawing.SystemIcons.Error);
             }
@@ -98,8 +99,8 @@ namespace EventLogDetails
             Language = System.Windows.Markup.XmlLanguage.GetLanguage(System.Threading.Thread.CurrentThread.CurrentCulture.Name);
 
             // Some providers leave LevelDisplayName empty. The raw level number is then mapped to
-            // its StandardEventLevel name, so the overlay and level text can still match; for
-            // example 2 gives "Error".
+            // its StandardEventLevel name, so the level text is still shown; for example 2 gives
+            // "Error".
             if (String.IsNullOrEmpty(er.LevelDisplayName)) { 
 
                 erLevelDisplayName = Enum.GetName(typeof(StandardEventLevel),er.Level);

@@ -35,6 +35,7 @@ namespace EventLogDetails
             {
                 eventRecords.Add(eventRecord);
             }
+            er.Dispose();
             return eventRecords;
         }
 
@@ -94,6 +95,7 @@ namespace EventLogDetails
             {
                 eventRecords.Add(eventRecord);
             }
+            er.Dispose();
             return eventRecords;
         }
 
@@ -203,6 +205,7 @@ namespace EventLogDetails
             Details details = new Details(eventRecords[0]);
 
             details.ShowDialog();
+            foreach (EventRecord record in eventRecords) { record.Dispose(); }
 
             Close();
 
